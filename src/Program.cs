@@ -8,8 +8,6 @@ using System.Drawing;
 using Aspose.Pdf;
 using AsposeLicense = Aspose.Pdf.License;
 using Aspose.Pdf.Devices;
-using Aspose.Pdf.Operators;
-using Aspose.Pdf.Facades;
 
 namespace DotnetCompressPDF
 {
