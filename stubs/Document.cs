@@ -83,14 +83,21 @@ namespace Aspose.Pdf
 
         public void Save(string path, SaveFormat format)
         {
+            DrawParagraphs();
+            Pdf.Save(path);
+        }
+
+        // Each paragraph is drawn once, onto the page's content.
+        private void DrawParagraphs()
+        {
             for (int number = 1; number <= Pages.Count; number++)
             {
                 foreach (Image image in Pages[number].Paragraphs)
                 {
                     Draw(Pages[number], image);
                 }
+                Pages[number].Paragraphs.Clear();
             }
-            Pdf.Save(path);
         }
 
         private void Draw(Page page, Image image)

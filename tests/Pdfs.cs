@@ -58,16 +58,20 @@ namespace DotnetCompressPDF.Tests
                         bitmap.SetPixel(x, y, Color.FromArgb(x * 255 / 400, random.Next(256), y * 255 / 300));
                     }
                 }
-                bitmap.Save(stream, ImageFormat.Jpeg);
+                EncoderParameters parameters = new EncoderParameters();
+                parameters.Param[0] = new EncoderParameter(Encoder.Quality, 100L);
+                bitmap.Save(stream, ImageCodecInfo.GetImageEncoders().First(codec => codec.MimeType == "image/jpeg"), parameters);
                 return stream.ToArray();
             }
         }
 
-        // One A4 page for each photo given, each photo drawn on the left half of its page.
+        // One A4 page for each photo given, each photo drawn on the left half of its page by an
+        // uncompressed content stream.
         internal static string Make(string folder, params byte[][] photos)
         {
             string path = Path.Combine(folder, "in.pdf");
             PdfDocument document = new PdfDocument();
+            document.Options.CompressContentStreams = false;
             foreach (byte[] photo in photos)
             {
                 PdfPage page = document.AddPage();
@@ -80,9 +84,28 @@ namespace DotnetCompressPDF.Tests
             return path;
         }
 
+        // The photo on two pages, stored twice: PDFsharp itself stores equal images once.
+        internal static string MakeTwice(string folder, byte[] photo)
+        {
+            string path = Make(folder, photo, photo);
+            PdfDocument document = PdfReader.Open(path, PdfDocumentOpenMode.Modify);
+            PdfDictionary xObjects = document.Pages[1].Resources.Elements.GetDictionary("/XObject");
+            string name = xObjects.Elements.Keys.Single();
+            PdfDictionary copy = (PdfDictionary)xObjects.Elements.GetDictionary(name).Clone();
+            document.Internals.AddObject(copy);
+            xObjects.Elements[name] = copy.Reference;
+            document.Save(path);
+            return path;
+        }
+
         internal static PdfDocument Open(string path, string password = "")
         {
             return PdfReader.Open(path, password, PdfDocumentOpenMode.Import);
+        }
+
+        internal static int Objects(string path, string key, string name)
+        {
+            return Open(path).Internals.GetAllObjects().OfType<PdfDictionary>().Count(item => item.Elements.GetName(key) == name);
         }
 
         internal static int Images(PdfPage page)
