@@ -42,7 +42,8 @@ namespace Aspose.Pdf
                 // would leave the old metadata unreached in the file.
                 Pdf.Internals.Catalog.Elements.Remove("/Metadata");
             }
-            PdfDictionary[] streams = Pdf.Internals.GetAllObjects().OfType<PdfDictionary>().Where(item => item.Stream != null).ToArray();
+            PdfObject[] objects = Pdf.Internals.GetAllObjects();
+            PdfDictionary[] streams = objects.OfType<PdfDictionary>().Where(item => item.Stream != null).ToArray();
             if (options.CompressImages)
             {
                 foreach (PdfDictionary image in streams.Where(item => item.Elements.GetName("/Subtype") == "/Image"
@@ -69,7 +70,7 @@ namespace Aspose.Pdf
                         kept[key] = stream.Reference;
                     }
                 }
-                foreach (PdfObject item in Pdf.Internals.GetAllObjects())
+                foreach (PdfObject item in objects)
                 {
                     Link(item, links);
                 }
