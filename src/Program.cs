@@ -167,8 +167,10 @@ namespace DotnetCompressPDF
                             System.Drawing.Image image = null;
                             // A new stream is made for every page because each page's image keeps
                             // its stream as ImageStream until the document is saved. Reusing or
-                            // disposing one would affect pages already added.
-                            JpegDevice jDevice = new JpegDevice(new Resolution(nQuality));
+                            // disposing one would affect pages already added. Pages are drawn at
+                            // 72 dots per inch, one pixel per point, so each new page keeps its
+                            // original size; nQuality sets only the JPEG quality.
+                            JpegDevice jDevice = new JpegDevice(new Resolution(72));
 
                             // Page indexes start at 1 in this document model, so the loop runs
                             // from 1 to pageCount inclusive.
@@ -184,6 +186,7 @@ namespace DotnetCompressPDF
                                 // renderer's defaults.
                                 ms = new MemoryStream();
                                 image.Save(ms, jpegCodecInfo, parameters);
+                                image.Dispose();
 
                                 // Add new page
                                 page = NewPdfFile.Pages.Add();
@@ -198,6 +201,7 @@ namespace DotnetCompressPDF
                                 bmp = new Bitmap(ms);
                                 page.SetPageSize(bmp.Width, bmp.Height);
                                 page.CropBox = new Aspose.Pdf.Rectangle(0, 0, bmp.Width, bmp.Height);
+                                bmp.Dispose();
 
                                 // Place image on the page
                                 img = new Aspose.Pdf.Image();
@@ -207,8 +211,6 @@ namespace DotnetCompressPDF
 
                             // Clean
                             img = null;
-                            bmp.Dispose();
-                            image.Dispose();
                             ms = null;
 
                             // Watermark

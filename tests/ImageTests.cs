@@ -8,7 +8,7 @@ namespace DotnetCompressPDF.Tests
     public class ImageTests
     {
         [Fact]
-        public void RebuildingAnEncryptedFileDrawsEveryPageAtTheQualityAsDotsPerInchUnderTheWatermark()
+        public void RebuildingAnEncryptedFileDrawsEveryPageAtItsOwnSizeUnderTheWatermark()
         {
             string folder = Pdfs.Folder();
             string input = Path.Combine(folder, "encrypted.pdf"), output = Path.Combine(folder, "out.pdf");
@@ -21,8 +21,8 @@ namespace DotnetCompressPDF.Tests
             Color[] photo = new Color[2];
             for (int i = 0; i < 2; i++)
             {
-                Assert.InRange(document.Pages[i].Width.Point, 413, 415);
-                Assert.InRange(document.Pages[i].Height.Point, 584, 586);
+                Assert.InRange(document.Pages[i].Width.Point, 594, 596);
+                Assert.InRange(document.Pages[i].Height.Point, 841, 843);
                 Assert.Equal(2, Pdfs.Images(document.Pages[i]));
                 string png = Path.Combine(folder, "page" + i);
                 Pdfs.Start("pdftoppm", "-png -r 72 -upw user -singlefile -f " + (i + 1) + " " + output + " " + png).WaitForExit();
@@ -31,7 +31,7 @@ namespace DotnetCompressPDF.Tests
                     photo[i] = page.GetPixel(20, 20);
                     Assert.True(photo[i].GetBrightness() < 0.9, "the photo");
                     Assert.Equal(Color.White.ToArgb(), page.GetPixel(350, 20).ToArgb());
-                    Assert.Equal(Color.FromArgb(211, 211, 211).ToArgb(), page.GetPixel(150, 292).ToArgb());
+                    Assert.Equal(Color.FromArgb(211, 211, 211).ToArgb(), page.GetPixel(350, 421).ToArgb());
                 }
             }
             Assert.NotEqual(photo[0], photo[1]);
