@@ -147,8 +147,6 @@ namespace DotnetCompressPDF
                         NewPdfFile = new Document();
                         if (null != NewPdfFile)
                         {
-                            long initialSize = new FileInfo(strOriginPath).Length;
-                                
                             // Get total page count
                             int pageCount = pdfDoc.Pages.Count;
 
